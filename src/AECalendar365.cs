@@ -21,6 +21,8 @@ using Telerik.Web.UI;
 using System.Linq;
 using System.IO;
 
+[assembly: WebResource("AEXCalendarEnterpriseWebpart.Icons.recurring.gif", "image/gif")]
+
 namespace TalbeLix
 {
 
@@ -723,6 +725,12 @@ namespace TalbeLix
 
         }
 
+        private void FindWebPartManager()
+        {
+            WebPartManager wpm = WebPartManager.GetCurrentWebPartManager(this.Page);
+            wpManager = (wpm != null);
+        }
+
         int SPVersion = 0;
         string[] TTT;
         protected override void CreateChildControls()
@@ -889,8 +897,7 @@ namespace TalbeLix
 
             try
             {
-                WebPartManager wpm = WebPartManager.GetCurrentWebPartManager(this.Page);
-                wpManager = (wpm != null);
+                FindWebPartManager();
             }
             catch (Exception ex)
             {
@@ -1889,7 +1896,7 @@ namespace TalbeLix
                                     );
                                 }
 
-                                string url0 = "https://login.microsoftonline.com/" + _DirectoryID + "/oauth2/v2.0/token";
+                                string url0 = (System.Configuration.ConfigurationSettings.AppSettings["AELoginUrl"] ?? "https://login.microsoftonline.com/") + _DirectoryID + "/oauth2/v2.0/token";
                                 string postData0 = "grant_type=" + HttpUtility.UrlEncode("client_credentials");
                                 postData0 += "&scope=" + HttpUtility.UrlEncode("https://graph.microsoft.com/.default");
                                 postData0 += "&client_id=" + HttpUtility.UrlEncode(_ApplicationID);
@@ -1914,6 +1921,7 @@ namespace TalbeLix
                                 StreamReader srr0 = new StreamReader(response0.GetResponseStream());
                                 if (trace) { dmp += "."; }
                                 String tok = srr0.ReadToEnd();
+                                response0.Close();
                                 tok = tok.Replace("<", "[");
                                 tok = tok.Replace(">", "]");
 
@@ -1931,7 +1939,7 @@ namespace TalbeLix
                                     String user = mailboxesDomains[i];
                                     string minDatS = string.Format("{0:s}", minDat);
                                     string maxDatS = string.Format("{0:s}", maxDat);
-                                    String url = "https://graph.microsoft.com/v1.0/users/" + user + "/calendarview?startDateTime=" + minDatS + "&endDateTime=" + maxDatS + "&$top=999";
+                                    String url = (System.Configuration.ConfigurationSettings.AppSettings["AEGraphUrl"] ?? "https://graph.microsoft.com/") + "v1.0/users/" + user + "/calendarview?startDateTime=" + minDatS + "&endDateTime=" + maxDatS + "&$top=999";
                                     if (trace) { dmp += "<li>" + HttpUtility.HtmlEncode(url); }
                                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                                     request.ContentType = "application/json";
