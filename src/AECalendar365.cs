@@ -1967,7 +1967,10 @@ namespace TalbeLix
                                                 {
                                                     results2 = allEvents[ie];
 
-                                                    int pos2 = results2.IndexOf("\"subject\":");
+                                                    int pos2 = results2.IndexOf("\"categories\":[");
+                                                    string cats = results2.Substring((pos2 + 14), (results2.IndexOf("]", pos2) - pos2 - 14));
+
+                                                    pos2 = results2.IndexOf("\"subject\":");
                                                     int pos3 = results2.IndexOf("\",", (pos2 + 10));
                                                     string subj = results2.Substring((pos2 + 11), (pos3 - pos2 - 11));
                                                     if (subj.StartsWith("ull,"))
@@ -1975,6 +1978,10 @@ namespace TalbeLix
                                                         subj = "NULL";
                                                     }
                                                     dmp += "<li>Subject " + ie + ":" + HttpUtility.HtmlEncode(subj);
+
+                                                    pos2 = results2.IndexOf("\"bodyPreview\":", pos2);
+                                                    pos3 = results2.IndexOf("\",", pos2 + 15);
+                                                    string body = results2.Substring((pos2 + 15), (pos3 - pos2 - 15));
 
                                                     pos2 = results2.IndexOf("\"sensitivity\":", pos3 + 2);
                                                     pos3 = results2.IndexOf("\",", pos2 + 15);
@@ -2021,6 +2028,16 @@ namespace TalbeLix
                                                     string loc = results2.Substring((pos2 + 27), (pos3 - pos2 - 27));
                                                     if (trace) { dmp += "<br>Location=" + HttpUtility.HtmlEncode(loc); }
 
+                                                    pos2 = results2.IndexOf("\"attendees\":[", pos3);
+                                                    pos3 = results2.IndexOf("\"organizer\":", pos2);
+                                                    string attendees = "";
+                                                    for (int posA = results2.IndexOf("\"name\":\"", pos2); posA > 0 && posA < pos3; posA = results2.IndexOf("\"name\":\"", posA + 8))
+                                                    {
+                                                        attendees += (attendees == "" ? "" : "; ") + results2.Substring((posA + 8), (results2.IndexOf("\"", posA + 8) - posA - 8));
+                                                    }
+                                                    pos2 = results2.IndexOf("\"name\":\"", pos3);
+                                                    string organizer = results2.Substring((pos2 + 8), (results2.IndexOf("\"", pos2 + 8) - pos2 - 8));
+
                                                     bool HasToAdd = true;
                                                     if (string.IsNullOrEmpty(_SubjectFilter))
                                                     {
@@ -2033,6 +2050,10 @@ namespace TalbeLix
                                                             HasToAdd = FilterMatch(subj);
                                                         }
                                                     }
+                                                    if (HasToAdd == true && !string.IsNullOrEmpty(categoryFilter))
+                                                    {
+                                                        HasToAdd = cats.Contains("\"" + categoryFilter + "\"");
+                                                    }
                                                     if (HasToAdd == true)
                                                     {
                                                         Appointment apt = new Appointment();
@@ -2044,7 +2065,7 @@ namespace TalbeLix
                                                         {
                                                             subj = "(private)";
                                                         }
-                                                        if (showLocation && !string.IsNullOrEmpty(loc))
+                                                        if (showLocation && !_SuppressLocation && !string.IsNullOrEmpty(loc))
                                                         {
                                                             if (useLineBreaks)
                                                             {
@@ -2064,6 +2085,10 @@ namespace TalbeLix
                                                         apt.Attributes.Add("Subject", apt.Subject);
                                                         apt.Attributes.Add("Location", loc);
                                                         apt.Attributes.Add("Free Busy Status", showAs);
+                                                        apt.Attributes.Add("Organizer", organizer);
+                                                        apt.Attributes.Add("Attendees", attendees);
+                                                        apt.Description = body;
+                                                        apt.ToolTip = ApplyToolTipTemplate(organizer, ToolTipIx.Organizer, ToolTipLineBreak) + ApplyToolTipTemplate(attendees, ToolTipIx.Attendees, ToolTipLineBreak) + ApplyToolTipTemplate(body, ToolTipIx.Body, ToolTipLineBreak);
                                                         apt.BorderColor = System.Drawing.ColorTranslator.FromHtml(busyColors[asPos]);
                                                         apt.RecurrenceState = RecurrenceState.NotRecurring;
                                                         if (userColors[i] != "" && colorCodingLeft == false)
@@ -2149,7 +2174,7 @@ namespace TalbeLix
                         }
                         else
                         {
-                            theScheduler.SelectedDate = wd;
+                            theScheduler.SelectedDate = newDate;
                         }
                     }
                     theScheduler.DataBind();
