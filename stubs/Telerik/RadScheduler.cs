@@ -150,6 +150,7 @@ namespace Telerik.Web.UI
             else
                 title = first.ToString(WeekView.HeaderDateFormat ?? "D", Culture);
 
+            writer.Write("<style type=\"text/css\">.RadScheduler .rsHeader {background:#4a4a4a} .RadScheduler .rsHeader a {color:white} .RadScheduler .rsContentTable {table-layout:fixed} .RadScheduler td {vertical-align:top} .RadScheduler .rsApt {position:relative;border:2px solid;margin:1px 0;overflow:hidden;cursor:pointer}</style>");
             writer.Write("<div id=\"" + ClientID + "\" class=\"RadScheduler RadScheduler_" + Skin + "\" style=\"width:" + Width + ";height:" + Height + "\">");
             writer.Write("<div class=\"rsHeader\"><h2>" + HttpUtility.HtmlEncode(title) + "</h2>");
             foreach (SchedulerNavigationCommand command in Enum.GetValues(typeof(SchedulerNavigationCommand)))
