@@ -62,7 +62,7 @@ public class JobTests
         Assert.Contains("function OnClientAppointmentClick(sender, eventArgs)", html);
         string standup = Host.Appointment(html, "Weekly Standup");
         Assert.Contains("title=\"\nOrganizer:\nAdele Vance\n\nAttendees:\nAlex Wilber; Megan Bowen\n\nBody:\nRound of the team.\n\"", standup);
-        Assert.Contains("onclick=\"OnClientAppointmentClick(this, rsAptArgs(this))\"", standup);
+        Assert.Contains("onclick=\"OnClientAppointmentClick(document.getElementById(&#39;Calendar_ctl00&#39;), rsAptArgs(this))\"", standup);
 
         string page = host.Page("Options=tooltip=0");
         html = host.PostBack(page, host.Get(page), "Click:MonthView:0");
