@@ -22,7 +22,6 @@ namespace Telerik.Web.UI
             LastDayOfWeek = DayOfWeek.Saturday;
             Culture = CultureInfo.CurrentCulture;
             Skin = "Default";
-            ShowHeader = true;
         }
 
         public SchedulerProviderBase Provider { get; set; }
@@ -132,7 +131,6 @@ namespace Telerik.Web.UI
         protected override void Render(HtmlTextWriter writer)
         {
             DateTime first = SelectedDate.Date, last = first;
-            DayOfWeek weekEnd = (DayOfWeek)(((int)FirstDayOfWeek + 6) % 7);
             string title;
             if (SelectedView == SchedulerViewType.MonthView)
             {
@@ -168,11 +166,8 @@ namespace Telerik.Web.UI
             writer.Write("<table class=\"rsContentTable\"><tr>");
             for (DateTime day = first; day <= last; day = day.AddDays(1))
             {
-                if (SelectedView != SchedulerViewType.DayView && ((int)day.DayOfWeek - (int)FirstDayOfWeek + 7) % 7 > ((int)LastDayOfWeek - (int)FirstDayOfWeek + 7) % 7)
-                {
-                    if (day.DayOfWeek == weekEnd && day < last) writer.Write("</tr><tr>");
-                    continue;
-                }
+                if (day > first && day.DayOfWeek == FirstDayOfWeek) writer.Write("</tr><tr>");
+                if (SelectedView != SchedulerViewType.DayView && ((int)day.DayOfWeek - (int)FirstDayOfWeek + 7) % 7 > ((int)LastDayOfWeek - (int)FirstDayOfWeek + 7) % 7) continue;
                 bool otherMonth = SelectedView == SchedulerViewType.MonthView && day.Month != SelectedDate.Month;
                 string format = SelectedView != SchedulerViewType.MonthView ? "ddd dd" : day.Day == 1 ? MonthView.FirstDayHeaderDateFormat ?? "dd MMM" : MonthView.DayHeaderDateFormat ?? "dd";
                 writer.Write("<td class=\"" + (otherMonth ? "rsOtherMonth" : "") + "\"><div class=\"rsDateBox\">" + HttpUtility.HtmlEncode(day.ToString(format, Culture)) + "</div>");
@@ -187,7 +182,6 @@ namespace Telerik.Web.UI
                 }
                 if (shown < onDay.Count) writer.Write("<div class=\"rsShowMore\">" + (onDay.Count - shown) + " more...</div>");
                 writer.Write("</td>");
-                if (day.DayOfWeek == weekEnd && day < last) writer.Write("</tr><tr>");
             }
             writer.Write("</tr></table></div>");
         }

@@ -99,12 +99,12 @@ public class RuleTests
     }
 
     [Theory]
-    [InlineData("", "?filter=2026-03-05", "<h2>Thursday, 05 March 2026</h2>")]
+    [InlineData("Title=Calendar", "?filter=2026-03-05", "<h2>Thursday, 05 March 2026</h2>")]
     [InlineData("CategoryFilter={filter}", "?filter=Customers", ">14:00 15:00 <br>Customer Call<")]
     [InlineData("Options=title=Team {filter}", "?filter=alex", "<h2 class=\"ms-webpart-titleText\">Team alex</h2>")]
     public void ConnectedField(string property, string query, string expected)
     {
-        string html = host.Get(host.Page(property == "" ? "Title=Calendar" : property), query);
+        string html = host.Get(host.Page(property), query);
         Assert.Contains(expected, html);
         if (property.StartsWith("Category")) Assert.Equal("Customer Call", Host.Shown(html));
     }
