@@ -1851,7 +1851,8 @@ namespace TalbeLix
                                         {
                                             if (s.Contains(subjectColors[i]))
                                             {
-                                                apt.BackColor = System.Drawing.ColorTranslator.FromHtml(subjectColorValues[i]);
+                                                if (subjectColorValues[i].StartsWith("$")) apt.CssClass = subjectColorValues[i].Substring(1);
+                                                else apt.BackColor = System.Drawing.ColorTranslator.FromHtml(subjectColorValues[i]);
                                             }
                                         }
                                     }
@@ -1861,7 +1862,8 @@ namespace TalbeLix
                                         {
                                             if (l.Contains(locationColors[i]))
                                             {
-                                                apt.BackColor = System.Drawing.ColorTranslator.FromHtml(locationColorValues[i]);
+                                                if (locationColorValues[i].StartsWith("$")) apt.CssClass = locationColorValues[i].Substring(1);
+                                                else apt.BackColor = System.Drawing.ColorTranslator.FromHtml(locationColorValues[i]);
                                             }
                                         }
                                     }
@@ -2110,7 +2112,8 @@ namespace TalbeLix
                                                                 {
                                                                     if (subj.Contains(subjectColors[o]))
                                                                     {
-                                                                        apt.BackColor = System.Drawing.ColorTranslator.FromHtml(subjectColorValues[o]);
+                                                                        if (subjectColorValues[o].StartsWith("$")) apt.CssClass = subjectColorValues[o].Substring(1);
+                                                                        else apt.BackColor = System.Drawing.ColorTranslator.FromHtml(subjectColorValues[o]);
                                                                     }
                                                                 }
                                                             }
@@ -2120,7 +2123,8 @@ namespace TalbeLix
                                                                 {
                                                                     if (loc.Contains(locationColors[o]))
                                                                     {
-                                                                        apt.BackColor = System.Drawing.ColorTranslator.FromHtml(locationColorValues[o]);
+                                                                        if (locationColorValues[o].StartsWith("$")) apt.CssClass = locationColorValues[o].Substring(1);
+                                                                        else apt.BackColor = System.Drawing.ColorTranslator.FromHtml(locationColorValues[o]);
                                                                     }
                                                                 }
                                                             }

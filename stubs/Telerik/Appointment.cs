@@ -25,6 +25,7 @@ namespace Telerik.Web.UI
         public string ToolTip { get; set; }
         public Color BorderColor { get; set; }
         public Color BackColor { get; set; }
+        public string CssClass { get; set; }
         public RecurrenceState RecurrenceState { get; set; }
         public readonly AppointmentAttributes Attributes = new AppointmentAttributes();
     }

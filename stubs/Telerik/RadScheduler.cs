@@ -176,7 +176,7 @@ namespace Telerik.Web.UI
                 foreach (Appointment a in onDay.Take(shown))
                 {
                     string click = string.IsNullOrEmpty(OnClientAppointmentClick) ? Page.ClientScript.GetPostBackEventReference(this, "Click:" + SelectedView + ":" + Appointments.IndexOf(a)) : OnClientAppointmentClick + "(document.getElementById('" + ClientID + "'), rsAptArgs(this))";
-                    writer.Write("<div class=\"rsApt rsAptOut\" style=\"height:" + RowHeight + ";border-color:" + ColorTranslator.ToHtml(a.BorderColor) + ";background-color:" + ColorTranslator.ToHtml(a.BackColor) + "\" title=\"" + HttpUtility.HtmlAttributeEncode(a.ToolTip)
+                    writer.Write("<div class=\"" + HttpUtility.HtmlAttributeEncode(("rsApt rsAptOut " + a.CssClass).Trim()) + "\" style=\"height:" + RowHeight + ";border-color:" + ColorTranslator.ToHtml(a.BorderColor) + ";background-color:" + ColorTranslator.ToHtml(a.BackColor) + "\" title=\"" + HttpUtility.HtmlAttributeEncode(a.ToolTip)
                         + "\" data-start=\"" + a.Start.ToString("yyyy,M,d,H,m") + "\" data-end=\"" + a.End.ToString("yyyy,M,d,H,m") + "\" data-subject=\"" + HttpUtility.HtmlAttributeEncode(a.Subject) + "\" onclick=\"" + HttpUtility.HtmlAttributeEncode(click) + "\">");
                     writer.Write("<div class=\"rsAptContent\">" + HttpUtility.HtmlEncode(a.Subject) + "</div></div>");
                 }

@@ -32,15 +32,16 @@ public class RuleTests
     }
 
     [Theory]
-    [InlineData("adele;alex", "SubjectColors=Standup=#654321", "<td>&nbsp;Standup&nbsp;&nbsp;</td>", "Weekly Standup", "#654321")]
-    [InlineData("adele;alex", "LocationColors=Board|Board Rooms=#224466", "<td>&nbsp;Board Rooms&nbsp;&nbsp;</td>", "Sales Review", "#224466")]
-    [InlineData("adele;alex", "LocationColors=Attic=$attic", "<td class=attic style='border:1px solid gray'>&nbsp;&nbsp;&nbsp;</td><td>&nbsp;Attic&nbsp;", "Sales Review", "")]
-    [InlineData("adele:#123456;alex", "Options=colorcoding=left|legendcolumns=1|legendheader=Who:", "Who:<table class=AEEXlegend cellpadding=0 cellspacing=2><tr><td style='border:1px solid gray; background-color:#123456'>&nbsp;&nbsp;&nbsp;</td><td>&nbsp;adele&nbsp;&nbsp;</td></tr><tr>", "Weekly Standup", "")]
-    public void ColourEntries(string users, string property, string legend, string entry, string background)
+    [InlineData("adele;alex", "SubjectColors=Standup=#654321", "<td>&nbsp;Standup&nbsp;&nbsp;</td>", "Weekly Standup", "background-color:#654321\"")]
+    [InlineData("adele;alex", "LocationColors=Board|Board Rooms=#224466", "<td>&nbsp;Board Rooms&nbsp;&nbsp;</td>", "Sales Review", "background-color:#224466\"")]
+    [InlineData("adele;alex", "LocationColors=Board|Board Room=$boardroom", "<td class=boardroom style='border:1px solid gray'>&nbsp;&nbsp;&nbsp;</td><td>&nbsp;Board Room&nbsp;", "Sales Review", "rsAptOut boardroom\"")]
+    [InlineData("adele;alex", "SubjectColors=Call=$call", "<td class=call style='border:1px solid gray'>&nbsp;&nbsp;&nbsp;</td><td>&nbsp;Call&nbsp;", "Customer Call", "rsAptOut call\"")]
+    [InlineData("adele:#123456;alex", "Options=colorcoding=left|legendcolumns=1|legendheader=Who:", "Who:<table class=AEEXlegend cellpadding=0 cellspacing=2><tr><td style='border:1px solid gray; background-color:#123456'>&nbsp;&nbsp;&nbsp;</td><td>&nbsp;adele&nbsp;&nbsp;</td></tr><tr>", "Weekly Standup", "background-color:\"")]
+    public void ColourEntries(string users, string property, string legend, string entry, string look)
     {
         string html = host.Get(host.Page("Users=" + users, property));
         Assert.Contains(legend, html);
-        Assert.Contains("background-color:" + background + "\"", Host.Appointment(html, entry));
+        Assert.Contains(look, Host.Appointment(html, entry));
     }
 
     [Theory]
