@@ -1918,12 +1918,16 @@ namespace TalbeLix
                                     stream0.Write(data0, 0, data0.Length);
                                 }
                                 if (trace) { dmp += "<li>Get response."; }
-                                WebResponse response0 = request0.GetResponse();
-                                if (trace) { dmp += "."; }
-                                StreamReader srr0 = new StreamReader(response0.GetResponseStream());
-                                if (trace) { dmp += "."; }
-                                String tok = srr0.ReadToEnd();
-                                response0.Close();
+                                String tok;
+                                using (WebResponse response0 = request0.GetResponse())
+                                {
+                                    if (trace) { dmp += "."; }
+                                    using (StreamReader srr0 = new StreamReader(response0.GetResponseStream()))
+                                    {
+                                        if (trace) { dmp += "."; }
+                                        tok = srr0.ReadToEnd();
+                                    }
+                                }
                                 tok = tok.Replace("<", "[");
                                 tok = tok.Replace(">", "]");
 
@@ -1941,7 +1945,7 @@ namespace TalbeLix
                                     String user = mailboxesDomains[i];
                                     string minDatS = string.Format("{0:s}", minDat);
                                     string maxDatS = string.Format("{0:s}", maxDat);
-                                    String url = (System.Configuration.ConfigurationSettings.AppSettings["AEGraphUrl"] ?? "https://graph.microsoft.com/") + "v1.0/users/" + user + "/calendarview?startDateTime=" + minDatS + "&endDateTime=" + maxDatS + "&$top=999";
+                                    String url = (System.Configuration.ConfigurationSettings.AppSettings["AEGraphUrl"] ?? "https://graph.microsoft.com/") + "v1.0/users/" + Uri.EscapeDataString(user) + "/calendarview?startDateTime=" + minDatS + "&endDateTime=" + maxDatS + "&$top=999";
                                     if (trace) { dmp += "<li>" + HttpUtility.HtmlEncode(url); }
                                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                                     request.ContentType = "application/json";
@@ -1960,7 +1964,7 @@ namespace TalbeLix
                                             using (StreamReader streamReader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.GetEncoding("iso-8859-1")))
                                             {
                                                 results2 = streamReader.ReadToEnd();
-                                                results2 = HttpUtility.UrlDecode(results2.Replace("\\u00", "%"), System.Text.Encoding.Default);
+                                                results2 = HttpUtility.UrlDecode(results2.Replace("+", "%2B").Replace("\\u00", "%"), System.Text.Encoding.Default);
                                                 if (trace) { dmp += "<li><textarea rows=20 cols=50>RESULT=" + HttpUtility.HtmlEncode(results2) + "</textarea>"; }
 
                                                 results2 = results2.Replace("@odata.etag", "§");
@@ -2091,7 +2095,7 @@ namespace TalbeLix
                                                         apt.Attributes.Add("Attendees", attendees);
                                                         apt.Description = body;
                                                         apt.ToolTip = ApplyToolTipTemplate(organizer, ToolTipIx.Organizer, ToolTipLineBreak) + ApplyToolTipTemplate(attendees, ToolTipIx.Attendees, ToolTipLineBreak) + ApplyToolTipTemplate(body, ToolTipIx.Body, ToolTipLineBreak);
-                                                        apt.BorderColor = System.Drawing.ColorTranslator.FromHtml(busyColors[asPos]);
+                                                        if (showBusyInfo) apt.BorderColor = System.Drawing.ColorTranslator.FromHtml(busyColors[asPos]);
                                                         apt.RecurrenceState = RecurrenceState.NotRecurring;
                                                         if (userColors[i] != "" && colorCodingLeft == false)
                                                         {
@@ -2259,7 +2263,7 @@ namespace TalbeLix
                     {
                         if (!String.IsNullOrEmpty(users[i]))
                         {
-                            writer.Write("<td style='border:1px solid gray; background-color:" + userColors[i] + "'>&nbsp;&nbsp;&nbsp;</td><td>&nbsp;" + ((mailboxesFriendlyNames[i] == "") ? users[i] : mailboxesFriendlyNames[i]) + "&nbsp;&nbsp;</td>");
+                            writer.Write("<td style='border:1px solid gray; background-color:" + HttpUtility.HtmlAttributeEncode(userColors[i]) + "'>&nbsp;&nbsp;&nbsp;</td><td>&nbsp;" + HttpUtility.HtmlEncode((mailboxesFriendlyNames[i] == "") ? users[i] : mailboxesFriendlyNames[i]) + "&nbsp;&nbsp;</td>");
                             if ((i > 0 && (i + 1) % nbrLegendColumns == 0) || nbrLegendColumns == 1)
                             {
                                 writer.Write("</tr><tr>");
@@ -2336,7 +2340,7 @@ namespace TalbeLix
                 string jsx = "<script type='text/javascript'>";
                 jsx += "function OnClientAppointmentClick(sender, eventArgs) {\r\n                            var apt = eventArgs.get_appointment();\r\n                            var dat = apt.get_start();\r\n                            var end = apt.get_end();";
                 jsx += fmt;
-                jsx += "   var htmlElement = document.createElement('p');\r\n                            var div = document.createElement('div');\r\n                            var suj = apt.get_subject();\r\n                            var pos = suj.indexOf('¦');\r\n                            if (pos > 0) suj = suj.substring(0, pos);\r\n                            div.innerHTML = appDate + '<hr><h3>' + suj + '</h3>' + apt.get_toolTip().replace(/\\n/g, '<br />');\r\n                            div.style.padding = '10px';\r\n                            div.className = 'AEPopup';\r\n                            htmlElement.appendChild(div);\r\n                            var options = SP.UI.$create_DialogOptions();\r\n                            options.title = '[Details]';\r\n                            options.html = htmlElement;\r\n                            SP.UI.ModalDialog.showModalDialog(options);\r\n                          }";
+                jsx += "   var htmlElement = document.createElement('p');\r\n                            var div = document.createElement('div');\r\n                            var esc = function (s) { return s.replace(/&/g, '&amp;').replace(/</g, '&lt;'); };\r\n                            var suj = apt.get_subject();\r\n                            var pos = suj.indexOf('¦');\r\n                            if (pos > 0) suj = suj.substring(0, pos);\r\n                            div.innerHTML = appDate + '<hr><h3>' + esc(suj) + '</h3>' + esc(apt.get_toolTip()).replace(/\\n/g, '<br />');\r\n                            div.style.padding = '10px';\r\n                            div.className = 'AEPopup';\r\n                            htmlElement.appendChild(div);\r\n                            var options = SP.UI.$create_DialogOptions();\r\n                            options.title = '[Details]';\r\n                            options.html = htmlElement;\r\n                            SP.UI.ModalDialog.showModalDialog(options);\r\n                          }";
                 jsx += "</script>";
                 jsx = jsx.Replace("[Details]", tooltipDialogTitle);
                 lit += jsx;

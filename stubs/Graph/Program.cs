@@ -41,7 +41,7 @@ class Program
 
     static string Answer(HttpListenerRequest request, ref int status)
     {
-        string[] path = request.Url.AbsolutePath.Trim('/').Split('/');
+        string[] path = request.RawUrl.Split('?')[0].Trim('/').Split('/');
         if (request.HttpMethod == "POST" && path.Length == 4 && path[1] == "oauth2" && path[3] == "token")
         {
             var form = HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd());
@@ -58,8 +58,9 @@ class Program
         {
             string auth = request.Headers["Authorization"] ?? "";
             lock (tokens) if (!auth.StartsWith("Bearer ") || !tokens.Contains(auth.Substring(7))) { status = 401; return Error("InvalidAuthenticationToken", "Access token is empty or invalid."); }
-            XElement mailbox = data.Elements("mailbox").FirstOrDefault(m => string.Equals((string)m.Attribute("address"), path[2], StringComparison.OrdinalIgnoreCase));
-            if (mailbox == null) { status = 404; return Error("ErrorInvalidUser", "The requested user '" + path[2] + "' is invalid."); }
+            string user = Uri.UnescapeDataString(path[2]);
+            XElement mailbox = data.Elements("mailbox").FirstOrDefault(m => string.Equals((string)m.Attribute("address"), user, StringComparison.OrdinalIgnoreCase));
+            if (mailbox == null) { status = 404; return Error("ErrorInvalidUser", "The requested user '" + user + "' is invalid."); }
             DateTime from = DateTime.Parse(request.QueryString["startDateTime"]), to = DateTime.Parse(request.QueryString["endDateTime"]);
             int top = request.QueryString["$top"] == null ? 10 : int.Parse(request.QueryString["$top"]);
             TimeZoneInfo zone = TimeZoneInfo.Utc;
@@ -69,7 +70,7 @@ class Program
             var events = mailbox.Elements("event").Select(e => new { e, start = Time(e, "start"), end = Time(e, "end") })
                 .Where(x => x.start < to && x.end > from).OrderBy(x => x.start).Take(top)
                 .Select(x => Event(x.e, TimeZoneInfo.ConvertTimeFromUtc(x.start, zone), TimeZoneInfo.ConvertTimeFromUtc(x.end, zone), zone == TimeZoneInfo.Utc ? "UTC" : zone.Id));
-            return "{\"@odata.context\":\"https://graph.microsoft.com/v1.0/$metadata#users('" + Uri.EscapeDataString(path[2]) + "')/calendarView\",\"value\":[" + string.Join(",", events) + "]}";
+            return "{\"@odata.context\":\"https://graph.microsoft.com/v1.0/$metadata#users('" + Uri.EscapeDataString(user) + "')/calendarView\",\"value\":[" + string.Join(",", events) + "]}";
         }
         status = 400;
         return Error("BadRequest", "Unsupported request: " + request.HttpMethod + " " + request.Url.AbsolutePath);

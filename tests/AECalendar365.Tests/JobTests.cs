@@ -20,6 +20,8 @@ public class JobTests
         Assert.Contains("border-color:#BAF2F1;", Host.Appointment(html, "Sales Review"));
         Assert.Contains("border-color:#ED8EEE;", Host.Appointment(html, "(private)"));
         Assert.Contains("border-color:#555555;", Host.Appointment(html, "Customer Call"));
+        Assert.Contains("Body:\nQ1+Q2 figures.", Host.Appointment(html, "Sales Review"));
+        Assert.Equal(4, Host.Entries(host.Get(host.Page("BusyTypeColor="))).Length);
     }
 
     [Fact]
@@ -53,6 +55,7 @@ public class JobTests
         Assert.Contains("background-color:#123456\"", Host.Appointment(html, "Weekly Standup"));
         Assert.Contains("<table class=AEEXfreebusy", html);
         Assert.Contains("background-color:tomato'>&nbsp;</td><td>&nbsp;working elsewhere&nbsp;", html);
+        Assert.Contains("<td>&nbsp;R&amp;D&nbsp;&nbsp;</td>", host.Get(host.Page(), "?mailbox=adele:%23123456|R%26D"));
     }
 
     [Fact]

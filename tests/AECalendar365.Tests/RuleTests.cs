@@ -170,6 +170,7 @@ public class RuleTests
     [InlineData("{usermail};{siteowner}", "Weekly Standup,(private),Plant Visit")]
     [InlineData("{accountname}&accountname=CONTOSO%5Calex", "Sales Review,Customer Call")]
     [InlineData("megan@contoso.example;trace", "Plant Visit")]
+    [InlineData("sales%23emea", "EMEA Sync")]
     public void MailboxSources(string mailbox, string shown)
     {
         string html = host.Get(host.Page(), "?mailbox=" + mailbox);
