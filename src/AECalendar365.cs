@@ -873,7 +873,7 @@ namespace TalbeLix
                 dmp = dmp + "<li>Option " + o + "=" + op;
             }
 
-            aeTrace = System.Web.HttpContext.Current.Request.QueryString["AEtrace"];
+            aeTrace = SPContext.Current.Web.UserIsWebAdmin ? System.Web.HttpContext.Current.Request.QueryString["AEtrace"] : "";
             if (!String.IsNullOrEmpty(aeTrace))
             {
                 trace = true;
@@ -1527,7 +1527,7 @@ namespace TalbeLix
             }
             if (mailboxes.EndsWith(";trace"))
             {
-                trace = true;
+                if (_Users.EndsWith(";trace") || SPContext.Current.Web.UserIsWebAdmin) trace = true;
                 ((ExchangeSchedulerProvider)theScheduler.Provider).trace = trace;
                 mailboxes = mailboxes.Substring(0, mailboxes.Length - 6);
                 if (trace) dmp += "<li>Trace Mode: " + HttpUtility.HtmlEncode(mailboxes) + "<br>";

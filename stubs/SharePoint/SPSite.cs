@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's site object model (Microsoft.SharePoint), which is not here.
-// It holds a small demo site read from the host's ~/App_Data/site.xml: users, one owner,
-// SharePoint groups and domain groups with their members; the current user is the request's login.
+// It holds a small demo site read from the host's ~/App_Data/site.xml: users, one owner, the
+// web's administrators, SharePoint groups and domain groups with their members; the current user
+// is the request's login.
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
@@ -26,7 +27,7 @@ namespace Microsoft.SharePoint
             SPUserCollection users = new SPUserCollection();
             foreach (XElement u in site.Elements())
                 if (u.Name != "group") users.Add(new SPUser { LoginName = (string)u.Attribute("login"), Name = (string)u.Attribute("name"), Email = (string)u.Attribute("email") ?? "", IsDomainGroup = u.Name == "domaingroup", Members = ((string)u.Attribute("members") ?? "").Split(';') });
-            Web = new SPWeb { AllUsers = users, CurrentUser = users.Find(login), Groups = new SPGroupCollection() };
+            Web = new SPWeb { AllUsers = users, CurrentUser = users.Find(login), UserIsWebAdmin = ((string)site.Attribute("admins") ?? "").Split(';').Contains(login, System.StringComparer.OrdinalIgnoreCase), Groups = new SPGroupCollection() };
             foreach (XElement g in site.Elements("group"))
                 Web.Groups.Add(new SPGroup { Name = (string)g.Attribute("name"), Users = new SPUserCollection(((string)g.Attribute("members")).Split(';').Select(users.Find)) });
             Site = new SPSite { Owner = users.Find((string)site.Attribute("owner")), RootWeb = Web };
@@ -45,6 +46,7 @@ namespace Microsoft.SharePoint
     public class SPWeb
     {
         public SPUser CurrentUser { get; internal set; }
+        public bool UserIsWebAdmin { get; internal set; }
         public SPUserCollection AllUsers { get; internal set; }
         public SPUserCollection SiteUsers { get { return AllUsers; } }
         public SPGroupCollection Groups { get; internal set; }

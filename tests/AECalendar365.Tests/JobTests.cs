@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -136,6 +137,17 @@ public class JobTests
         html = host.Get(host.Page(), "?AEtrace=99");
         Assert.Contains("<li>Subject 1:Weekly Standup", html);
         Assert.DoesNotContain("rsContentTable", html);
+        // A visitor who is not one of the web's administrators gets the calendar without a trace.
+        string siteXml = Path.Combine(host.Site, "App_Data/site.xml"), site = File.ReadAllText(siteXml);
+        File.WriteAllText(siteXml, site.Replace(" admins=", " owners="));
+        try
+        {
+            html = host.Get(host.Page(), "?AEtrace=99&mailbox=adele;trace");
+            Assert.Equal("Weekly Standup,(private)", Host.Shown(html));
+            Assert.DoesNotContain("<li>Subject 1:", html);
+            Assert.DoesNotContain("ExchangeSchedulerProvider:<br>", html);
+        }
+        finally { File.WriteAllText(siteXml, site); }
     }
 
     [Fact]
