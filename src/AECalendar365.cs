@@ -732,7 +732,7 @@ namespace TalbeLix
         }
 
         int SPVersion = 0;
-        string[] TTT;
+        string[] toolTipTemplateParts;
         protected override void CreateChildControls()
         {
             isDisabled = (Page.Request.QueryString["AEdisabled"] == "1") || Title.EndsWith("/disabled");
@@ -742,12 +742,12 @@ namespace TalbeLix
 
             isTile = (System.Web.HttpContext.Current.Request.QueryString["wp"] != null);
             isSPFx = !(String.IsNullOrEmpty(Page.Request.QueryString["ifr"]));
-            string daFo = "";
-            var jst = -1;
-            string jsid = "";
-            string wetz = "";
-            string hours24 = "";
-            string wCss = "";
+            string weekViewDateFormat = "";
+            var timeZoneOffset = -1;
+            string timeZoneId = "";
+            string timeFormat = "";
+            string dayHeaderDateFormat = "";
+            string cssFile = "";
             showFreeBusyLegend = _ShowFreeBusyLegend;
             foreach (String option in _Options.Split('|'))
             {
@@ -774,13 +774,13 @@ namespace TalbeLix
                         allDayOnTop = (op == "1");
                         break;
                     case "weekviewdateformat":
-                        daFo = op;
+                        weekViewDateFormat = op;
                         break;
                     case "timezoneoffset":
-                        jst = int.Parse(op);
+                        timeZoneOffset = int.Parse(op);
                         break;
                     case "timezoneid":
-                        jsid = op;
+                        timeZoneId = op;
                         break;
                     case "timezonecorrection":
                         dayViewHourCorrection = int.Parse(op) + DateTime.Now.Hour;
@@ -801,7 +801,7 @@ namespace TalbeLix
                         freeBusyNames = op;
                         break;
                     case "timeformat":
-                        wetz = op;
+                        timeFormat = op;
                         break;
                     case "freebusywidth":
                         freeBusyWidth = int.Parse(op);
@@ -810,7 +810,7 @@ namespace TalbeLix
                         colorCodingLeft = (op == "left");
                         break;
                     case "dayheaderdateformat":
-                        hours24 = op;
+                        dayHeaderDateFormat = op;
                         break;
                     case "legendcolumns":
                         nbrLegendColumns = int.Parse(op);
@@ -837,7 +837,7 @@ namespace TalbeLix
                         tooltipDialogTitle = op;
                         break;
                     case "cssfile":
-                        wCss = op;
+                        cssFile = op;
                         break;
                     case "fixwidth":
                         rsAptFix = (op == "1");
@@ -1054,23 +1054,23 @@ namespace TalbeLix
                 theScheduler.ShowHeader = true;
                 theScheduler.ShowAllDayRow = false;
                 theScheduler.ShowFullTime = false;
-                if (!string.IsNullOrEmpty(wetz))
+                if (!string.IsNullOrEmpty(timeFormat))
                 {
-                    theScheduler.HoursPanelTimeFormat = wetz;
+                    theScheduler.HoursPanelTimeFormat = timeFormat;
                 }
                 theScheduler.Provider = new ExchangeSchedulerProvider();
                 if (trace) dmp += "<li>Telerik Scheduler with ExchangeSchedulerProvider, Ticks=" + (DateTime.Now.Ticks - DateTime.Now.Date.Ticks);
 
-                if (!string.IsNullOrEmpty(daFo))
+                if (!string.IsNullOrEmpty(weekViewDateFormat))
                 {
-                    theScheduler.WeekView.HeaderDateFormat = daFo;
+                    theScheduler.WeekView.HeaderDateFormat = weekViewDateFormat;
                 }
                 theScheduler.MonthView.AdaptiveRowHeight = true;
                 theScheduler.MonthView.HeaderDateFormat = "MMMM yyyy";
-                if (!string.IsNullOrEmpty(hours24))
+                if (!string.IsNullOrEmpty(dayHeaderDateFormat))
                 {
-                    theScheduler.MonthView.DayHeaderDateFormat = hours24;
-                    theScheduler.MonthView.FirstDayHeaderDateFormat = hours24;
+                    theScheduler.MonthView.DayHeaderDateFormat = dayHeaderDateFormat;
+                    theScheduler.MonthView.FirstDayHeaderDateFormat = dayHeaderDateFormat;
                 }
                 theScheduler.EnableExactTimeRendering = true;
 
@@ -1090,22 +1090,22 @@ namespace TalbeLix
                 DateTime cd = theScheduler.SelectedDate;
                 if (trace) dmp += "<li>Telerik selected date=" + theScheduler.SelectedDate.ToString();
 
-                if (jst != -1)
+                if (timeZoneOffset != -1)
                 {
-                    theScheduler.TimeZoneOffset = TimeSpan.FromMinutes(jst);
+                    theScheduler.TimeZoneOffset = TimeSpan.FromMinutes(timeZoneOffset);
                 }
-                if (!string.IsNullOrEmpty(jsid))
+                if (!string.IsNullOrEmpty(timeZoneId))
                 {
-                    theScheduler.TimeZoneID = jsid;
+                    theScheduler.TimeZoneID = timeZoneId;
                 }
                 if (trace) dmp += "<hr>";
 
-                string TTT1 = _ToolTipTemplate;
+                string toolTipTemplate = _ToolTipTemplate;
                 if (Page.Request.QueryString["template"] != null)
                 {
-                    TTT1 = Page.Request.QueryString["template"];
+                    toolTipTemplate = Page.Request.QueryString["template"];
                 }
-                TTT = TTT1.Split(';');
+                toolTipTemplateParts = toolTipTemplate.Split(';');
                 SetToolTipElements();
 
                 showBusyInfo = !string.IsNullOrEmpty(_BusyTypeColor);
@@ -1244,9 +1244,9 @@ namespace TalbeLix
                 busyColors = _BusyTypeColor.Split(';');
             }
 
-            if (!(String.IsNullOrEmpty(wCss)))
+            if (!(String.IsNullOrEmpty(cssFile)))
             {
-                CssRegistration.Register("/_layouts/15/images/AEXCalendarEnterpriseWebpart/" + wCss);
+                CssRegistration.Register("/_layouts/15/images/AEXCalendarEnterpriseWebpart/" + cssFile);
             }
 
         }
@@ -1297,7 +1297,7 @@ namespace TalbeLix
         {
             int posC = -1;
             string c = "";
-            foreach (String t in TTT)
+            foreach (String t in toolTipTemplateParts)
             {
                 posC = t.IndexOf(":");
 
