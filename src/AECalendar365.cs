@@ -1497,8 +1497,8 @@ namespace TalbeLix
             {
                 string um = SPContext.Current.Web.CurrentUser.Email;
                 if (trace) dmp += "<li>Usermail1=" + um;
-                int um3 = um.IndexOf("@");
-                if (um3 > 0) um = um.Substring(0, um3);
+                int pos3 = um.IndexOf("@");
+                if (pos3 > 0) um = um.Substring(0, pos3);
                 if (trace) dmp += "<li>Usermail2=" + um;
                 mailboxes = mailboxes.Replace("{usermail}", um);
             }
@@ -1517,13 +1517,13 @@ namespace TalbeLix
                 SPSite site = SPContext.Current.Site;
                 SPWeb web = SPContext.Current.Web;
                 if (trace) dmp += "<li>Site Owner=" + site.Owner.ToString();
-                SPUser u3 = site.Owner;
-                if (trace) dmp += "|Site Owner Name=" + u3.Name;
-                string um3 = u3.Email;
-                if (trace) dmp += "|Site Owner Email=" + um3;
-                int pos3 = um3.IndexOf("@");
-                if (pos3 > 0) um3 = um3.Substring(0, pos3);
-                mailboxes = mailboxes.Replace("{siteowner}", um3);
+                SPUser owner = site.Owner;
+                if (trace) dmp += "|Site Owner Name=" + owner.Name;
+                string ownerMail = owner.Email;
+                if (trace) dmp += "|Site Owner Email=" + ownerMail;
+                int pos3 = ownerMail.IndexOf("@");
+                if (pos3 > 0) ownerMail = ownerMail.Substring(0, pos3);
+                mailboxes = mailboxes.Replace("{siteowner}", ownerMail);
             }
             if (mailboxes.EndsWith(";trace"))
             {
@@ -1558,7 +1558,7 @@ namespace TalbeLix
                         }
                         if (trace) { dmp += "<li>resolving " + HttpUtility.HtmlEncode(MyGroupName); }
                         MyGroupName = MyGroupName.Substring(1);
-                        System.Collections.ArrayList fu = new System.Collections.ArrayList();
+                        System.Collections.ArrayList groupMembers = new System.Collections.ArrayList();
                         if (SPVersion >= 15 || isClaims)
                         {
                             if (!MyGroupName.StartsWith("c:"))
@@ -1566,22 +1566,22 @@ namespace TalbeLix
                                 if (trace) { dmp += "<li>searching for domain group " + HttpUtility.HtmlEncode(MyGroupName); }
                                 try
                                 {
-                                    string mgn = MyGroupName.ToLower();
-                                    SPUserCollection SUC = null;
+                                    string lowerGroupName = MyGroupName.ToLower();
+                                    SPUserCollection userCollection = null;
                                     if (isSU)
                                     {
-                                        SUC = SPContext.Current.Site.RootWeb.SiteUsers;
+                                        userCollection = SPContext.Current.Site.RootWeb.SiteUsers;
                                     }
                                     else
                                     {
-                                        SUC = SPContext.Current.Web.AllUsers;
+                                        userCollection = SPContext.Current.Web.AllUsers;
                                     }
-                                    foreach (SPUser u in SUC)
+                                    foreach (SPUser u in userCollection)
                                     {
                                         if (u.IsDomainGroup)
                                         {
                                             if (trace) { dmp += "<li>Domain Group=" + u.LoginName + " | " + u.Name; }
-                                            if (u.Name.ToLower() == mgn)
+                                            if (u.Name.ToLower() == lowerGroupName)
                                             {
                                                 MyGroupName = u.LoginName;
                                                 if (!trace) break;
@@ -1614,19 +1614,19 @@ namespace TalbeLix
                                         int pos2 = u.Email.IndexOf("@");
                                         if (pos2 > 0)
                                         {
-                                            fu.Add(u.DisplayName + "|" + u.Email.Remove(pos2));
+                                            groupMembers.Add(u.DisplayName + "|" + u.Email.Remove(pos2));
                                         }
                                     }
                                 }
                                 if (trace) { dmp += "<br>sorting members.."; }
-                                if (fu.Count > 0)
+                                if (groupMembers.Count > 0)
                                 {
-                                    fu.Sort();
+                                    groupMembers.Sort();
                                 }
-                                for (int i = 0; i < fu.Count; i++)
+                                for (int i = 0; i < groupMembers.Count; i++)
                                 {
                                     if (mailboxes != "") mailboxes += ";";
-                                    String p = fu[i].ToString();
+                                    String p = groupMembers[i].ToString();
                                     int pos2 = p.IndexOf("|");
                                     mailboxes += p.Substring(pos2 + 1) + "|" + p.Substring(0, pos2);
                                     if (trace) { dmp += "<li>AD Member=" + p.Substring(pos2 + 1) + "|" + p.Substring(0, pos2); }
@@ -1700,8 +1700,8 @@ namespace TalbeLix
             }
             if (HttpContext.Current.Request.QueryString["skin"] != null)
             {
-                string s3 = HttpContext.Current.Request.QueryString["skin"];
-                calendarSkin = (CalendarSkinEn)Enum.Parse(typeof(CalendarSkinEn), s3);
+                string skin = HttpContext.Current.Request.QueryString["skin"];
+                calendarSkin = (CalendarSkinEn)Enum.Parse(typeof(CalendarSkinEn), skin);
             }
             if (trace) dmp += "<li>Skin=" + calendarSkin;
             theScheduler.Skin = calendarSkin.ToString();
@@ -2019,15 +2019,15 @@ namespace TalbeLix
                                                     pos3 = results2.IndexOf("\",", pos2 + 21);
                                                     string st = results2.Substring((pos2 + 21), (pos3 - pos2 - 21));
                                                     dmp += "<br>StartTime=" + st;
-                                                    DateTime a = System.DateTime.Parse(st);
-                                                    dmp += "<br>sd=" + a.ToString();
+                                                    DateTime startTime = System.DateTime.Parse(st);
+                                                    dmp += "<br>sd=" + startTime.ToString();
 
                                                     pos2 = results2.IndexOf("\"end\":{", pos3 + 2);
                                                     pos3 = results2.IndexOf("\",", pos2 + 19);
                                                     string ed = results2.Substring((pos2 + 19), (pos3 - pos2 - 19));
                                                     dmp += "<br>EndTime=" + ed;
-                                                    DateTime b = System.DateTime.Parse(ed);
-                                                    dmp += "<br>sd=" + b.ToString();
+                                                    DateTime endTime = System.DateTime.Parse(ed);
+                                                    dmp += "<br>sd=" + endTime.ToString();
 
                                                     pos2 = results2.IndexOf("\"location\":{\"displayName\":", pos3 + 2);
                                                     pos3 = results2.IndexOf("\",", pos2 + 27);
@@ -2063,8 +2063,8 @@ namespace TalbeLix
                                                     if (HasToAdd == true)
                                                     {
                                                         Appointment apt = new Appointment();
-                                                        apt.Start = a;
-                                                        apt.End = b;
+                                                        apt.Start = startTime;
+                                                        apt.End = endTime;
                                                         apt.ID = Guid.NewGuid();
 
                                                         if (sens == "private")
@@ -2087,7 +2087,7 @@ namespace TalbeLix
                                                             subj = "[[recurring]]" + subj;
                                                         }
                                                         apt.Attributes.Add("IsRecurring", (rec ? "y" : "n"));
-                                                        apt.Subject = (_SuppressStartTime ? "" : string.Format("{0:t} ", a)) + (_SuppressEndTime ? "" : string.Format("{0:t} ", b)) + "¦" + subj;
+                                                        apt.Subject = (_SuppressStartTime ? "" : string.Format("{0:t} ", startTime)) + (_SuppressEndTime ? "" : string.Format("{0:t} ", endTime)) + "¦" + subj;
                                                         apt.Attributes.Add("Subject", apt.Subject);
                                                         apt.Attributes.Add("Location", loc);
                                                         apt.Attributes.Add("Free Busy Status", showAs);
@@ -2222,20 +2222,20 @@ namespace TalbeLix
             HtmlTextWriter htmlWr = new HtmlTextWriter(stringWr);
             theScheduler.RenderControl(htmlWr);
             String output = htmlWr.InnerWriter.ToString();
-            string iuu = "";
+            string recurringIconUrl = "";
             if (SPVersion >= 15)
             {
-                iuu = "/_layouts/15/images/AEXCalendarEnterpriseWebpart/recurring.gif";
+                recurringIconUrl = "/_layouts/15/images/AEXCalendarEnterpriseWebpart/recurring.gif";
             }
             else if (useImageFolder)
             {
-                iuu = "/_layouts/images/AEXCalendarEnterpriseWebpart/recurring.gif";
+                recurringIconUrl = "/_layouts/images/AEXCalendarEnterpriseWebpart/recurring.gif";
             }
             else
             {
-                iuu = this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "AEXCalendarEnterpriseWebpart.Icons.recurring.gif");
+                recurringIconUrl = this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "AEXCalendarEnterpriseWebpart.Icons.recurring.gif");
             }
-            output = output.Replace("[[recurring]]", "<img src='" + iuu + "'>").Replace("<div class=\"rsHeader\">", "<div class=\"rsHeader\" style=\"z-index:7;\">");
+            output = output.Replace("[[recurring]]", "<img src='" + recurringIconUrl + "'>").Replace("<div class=\"rsHeader\">", "<div class=\"rsHeader\" style=\"z-index:7;\">");
             output = output.Replace("&#166;", "<br>");
             writer.Write(output);
 
@@ -2315,14 +2315,14 @@ namespace TalbeLix
 
             if (showBusyInfo && showFreeBusyLegend)
             {
-                int cm = 5;
+                int legendMargin = 5;
                 if (hasUserColors || hasSubjColors || hasLocaColors)
                 {
-                    cm = 0;
+                    legendMargin = 0;
                 }
 
                 String[] freeBusyNameArray = freeBusyNames.Split(';');
-                writer.Write("<table class=AEEXfreebusy style='margin-top:" + cm + "px' cellpadding=0 cellspacing=2><tr>");
+                writer.Write("<table class=AEEXfreebusy style='margin-top:" + legendMargin + "px' cellpadding=0 cellspacing=2><tr>");
                 for (int i = 0; i < 5; i++)
                 {
                     writer.Write("<td width=14 style='background-color:" + busyColors[i] + "'>&nbsp;</td><td>&nbsp;" + freeBusyNameArray[i] + "&nbsp;&nbsp;</td>");
@@ -2394,11 +2394,11 @@ namespace TalbeLix
 
             if (isSPFx)
             {
-                string ss = System.Web.HttpContext.Current.Request.QueryString["ifr"];
-                String uui = "<script type=\"text/javascript\">\n";
-                uui += "window.onload=function() {window.parent.document.getElementById('AEIF_" + HttpUtility.JavaScriptStringEncode(ss) + "').height=document.getElementById('" + this.ClientID + "').scrollHeight};\n";
-                uui += "</script>\n";
-                writer.Write(uui);
+                string frameId = System.Web.HttpContext.Current.Request.QueryString["ifr"];
+                String resizeScript = "<script type=\"text/javascript\">\n";
+                resizeScript += "window.onload=function() {window.parent.document.getElementById('AEIF_" + HttpUtility.JavaScriptStringEncode(frameId) + "').height=document.getElementById('" + this.ClientID + "').scrollHeight};\n";
+                resizeScript += "</script>\n";
+                writer.Write(resizeScript);
             }
 
             if (trace) writer.Write("<ul style='font:8pt Consolas;color:black;background-color:#ffffcc;padding-left:1.5em'>" + dmp + "</ul>");
