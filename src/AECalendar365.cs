@@ -685,13 +685,11 @@ namespace TalbeLix
         protected void InsertAppointmentHandler(object sender, AppointmentInsertEventArgs e)
         {
             if (trace) dmp += "<li><br>Called InsertAppointmentHandler";
-            string ms = "";
         }
         protected void NavigationCommandHandler(object sender, SchedulerNavigationCommandEventArgs e)
         {
             if (trace) dmp += "<hr><b>Navigation Command Handler:</b> Command=" + e.Command.ToString() + ", Ticks=" + (DateTime.Now.Ticks - DateTime.Now.Date.Ticks);
             DateTime cd = theScheduler.SelectedDate;
-            cd = theScheduler.SelectedDate;
             if (trace) dmp += "<li>Selected Date=" + cd.ToString();
             if (dayViewHourCorrection != 0 && e.Command.ToString() == "SwitchToDayView")
             {
@@ -710,10 +708,8 @@ namespace TalbeLix
             dmp += "<hr><b>OnLoad:</b> Ticks=" + (DateTime.Now.Ticks - DateTime.Now.Date.Ticks);
 
 
-            DateTime cd;
             if (this.Page.IsPostBack)
             {
-                cd = theScheduler.SelectedDate;
                 if (!String.IsNullOrEmpty(tboxCurDate.Value))
                 {
                     DateTime d2 = DateTime.Parse(tboxCurDate.Value);
@@ -1087,7 +1083,6 @@ namespace TalbeLix
                 }
                 theScheduler.NavigationCommand += new SchedulerNavigationCommandEventHandler(this.NavigationCommandHandler);
 
-                DateTime cd = theScheduler.SelectedDate;
                 if (trace) dmp += "<li>Telerik selected date=" + theScheduler.SelectedDate.ToString();
 
                 if (timeZoneOffset != -1)
@@ -1111,7 +1106,7 @@ namespace TalbeLix
                 showBusyInfo = !string.IsNullOrEmpty(_BusyTypeColor);
                 if (Page.Request.QueryString["CalendarPeriod"] != null)
                 {
-                    switch (Page.Request.QueryString["CalendarPeriod"].ToString().ToLower())
+                    switch (Page.Request.QueryString["CalendarPeriod"].ToLower())
                     {
                         case "day":
                             theScheduler.SelectedView = SchedulerViewType.DayView;
@@ -1488,7 +1483,7 @@ namespace TalbeLix
 
             if (mailboxes.Contains("{uid}"))
             {
-                string uid = HttpContext.Current.User.Identity.Name.ToString();
+                string uid = HttpContext.Current.User.Identity.Name;
                 uid = uid.Split('\\')[1];
                 if (trace) dmp += "<li>Current User=" + uid;
                 mailboxes = mailboxes.Replace("{uid}", uid);
@@ -1515,7 +1510,6 @@ namespace TalbeLix
             if (mailboxes.Contains("{siteowner}"))
             {
                 SPSite site = SPContext.Current.Site;
-                SPWeb web = SPContext.Current.Web;
                 if (trace) dmp += "<li>Site Owner=" + site.Owner.ToString();
                 SPUser owner = site.Owner;
                 if (trace) dmp += "|Site Owner Name=" + owner.Name;
@@ -2045,16 +2039,9 @@ namespace TalbeLix
                                                     string organizer = results2.Substring((pos2 + 8), (results2.IndexOf("\"", pos2 + 8) - pos2 - 8));
 
                                                     bool HasToAdd = true;
-                                                    if (string.IsNullOrEmpty(_SubjectFilter))
+                                                    if (!string.IsNullOrEmpty(_SubjectFilter))
                                                     {
-
-                                                    }
-                                                    else
-                                                    {
-                                                        if (HasToAdd == true)
-                                                        {
-                                                            HasToAdd = FilterMatch(subj);
-                                                        }
+                                                        HasToAdd = FilterMatch(subj);
                                                     }
                                                     if (HasToAdd == true && !string.IsNullOrEmpty(categoryFilter))
                                                     {
