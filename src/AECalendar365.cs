@@ -223,7 +223,7 @@ namespace TalbeLix
             set { _CalendarWidth = value; }
         }
 
-        protected int _CalendarEntryHeight = 34;
+        protected int _CalendarEntryHeight = rowHeightDefault;
         [WebBrowsable(true),
         WebDisplayName("Month View Entry Height (pixel)"),
         WebDescription("Enter the desired Month View Calendar Entry Height in pixel. Set 0 or 34 for two rows)."),
@@ -420,7 +420,7 @@ namespace TalbeLix
         }
 
         String lit = "", dmp = "", lic = "";
-        int weekviewRowHeight = 34, dayviewRowHeight = 34;
+        int weekviewRowHeight = rowHeightDefault, dayviewRowHeight = rowHeightDefault;
         bool trace = false, showBusyInfo = true, hasUserColors = false, hasSubjColors = false, hasLocaColors = false;
         string[] users, userColors, mailboxesFriendlyNames, busyColors;
         int cacheDuration;
